@@ -172,6 +172,7 @@ namespace WindowsFormsApplication8
         public static void RestoreDatabase()
         {
             ConnectionInfo info = new ConnectionInfo();
+            info.ConnectDB_Info();
             OpenFileDialog dialog = new OpenFileDialog();
             dialog.Filter = "*.bak|*.bak";
             dialog.FileName = "";

@@ -87,7 +87,9 @@ namespace WindowsFormsApplication8
 		{
 			cmd.Connection = con;
 			cmd.CommandText = Query;
-			return cmd.ExecuteScalar();
+			con.Open();
+			try { return cmd.ExecuteScalar(); }
+			finally { con.Close(); }
 		}
 
 		public string DataSource => DataSource_;
