@@ -20,6 +20,7 @@ namespace WindowsFormsApplication8
             menu.Items.Add("پشتیبانگیری", null, (s, e) => ClsSetting.BackupDatabase());
             menu.Items.Add("برگرداندن اطلاعات", null, (s, e) => { ClsSetting.RestoreDatabase(); LoadNumbers(); });
             menu.Items.Add("پاک کردن تمامی شماره ها", null, (s, e) => { ClsSetting.DeleteNumber(); LoadNumbers(); });
+            menu.Items.Add("ارسال ایمیل", null, (s, e) => new frmEmail().ShowDialog());
             Controls.Add(gridNumbers);
             Controls.Add(lblDate);
             Controls.Add(menu);

@@ -43,12 +43,12 @@ namespace WindowsFormsApplication8
             AcceptButton = btnLogin;
         }
 
-        static TableLayoutPanel NewPanel()
+        internal static TableLayoutPanel NewPanel()
         {
             return new TableLayoutPanel { ColumnCount = 2, AutoSize = true };
         }
 
-        static T Row<T>(TableLayoutPanel panel, string caption, T control) where T : Control
+        internal static T Row<T>(TableLayoutPanel panel, string caption, T control) where T : Control
         {
             panel.Controls.Add(new Label { Text = caption, AutoSize = true });
             control.Width = 200;
@@ -56,7 +56,7 @@ namespace WindowsFormsApplication8
             return control;
         }
 
-        static Button Command(TableLayoutPanel panel, string caption, EventHandler click)
+        internal static Button Command(TableLayoutPanel panel, string caption, EventHandler click)
         {
             Button button = new Button { Text = caption, AutoSize = true };
             button.Click += click;
@@ -64,7 +64,7 @@ namespace WindowsFormsApplication8
             return button;
         }
 
-        static void Say(bool yes, string whenYes, string whenNo)
+        internal static void Say(bool yes, string whenYes, string whenNo)
         {
             FarsiMessegeBox.Show(yes ? whenYes : whenNo, "", FMessegeBoxButtons.OK, yes ? FMessegeBoxIcons.Information : FMessegeBoxIcons.Warning);
         }
