@@ -1,16 +1,15 @@
 #!/usr/bin/env python3
 """Stand-in for the mail server smtp.gmail.com:587, which can't be reached from these machines: SMTP on
-127.0.0.1:587 with STARTTLS (smtp.pem and smtp.key beside this file, made by .ci/setup) and AUTH LOGIN
+127.0.0.1:587 with STARTTLS (the certificate that .ci/setup makes in /etc/contact-smtp) and AUTH LOGIN
 or PLAIN for the one account given at its start. Each message it takes is kept as a file in FOLDER.
 Usage: smtp.py USER PASSWORD FOLDER"""
 import base64, os, socketserver, ssl, sys, time
 
 USER, PASSWORD, FOLDER = sys.argv[1:4]
-HERE = os.path.dirname(os.path.abspath(__file__))
 TLS = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
 TLS.minimum_version = ssl.TLSVersion.TLSv1  # Mono's SmtpClient speaks TLS 1.0
 TLS.set_ciphers('DEFAULT:@SECLEVEL=0')
-TLS.load_cert_chain(os.path.join(HERE, 'smtp.pem'), os.path.join(HERE, 'smtp.key'))
+TLS.load_cert_chain('/etc/contact-smtp/cert.pem', '/etc/contact-smtp/key.pem')
 
 
 def b64(text):
