@@ -89,22 +89,19 @@ def prelogin():
 def rows(cursor):
     names = [d[0] for d in cursor.description]
     found = cursor.fetchall()
-    kinds = []
-    for i in range(len(names)):
-        values = [r[i] for r in found if r[i] is not None]
-        kinds.append(type(values[0]) if values and type(values[0]) in (int, float) else str)
+    numbers = [all(type(r[i]) in (int, type(None)) for r in found) and any(r[i] is not None for r in found) for i in range(len(names))]
     out = struct.pack('<BH', 0x81, len(names))
-    for name, kind in zip(names, kinds):
-        info = {int: b'\x26\x08', float: b'\x6d\x08'}.get(kind, b'\xe7' + struct.pack('<H', 8000) + COLLATION)
-        out += struct.pack('<IH', 0, 1) + info + b_varchar(name)
+    for name, number in zip(names, numbers):
+        out += struct.pack('<IH', 0, 1) + (b'\x26\x08' if number else b'\xe7' + struct.pack('<H', 8000) + COLLATION) + b_varchar(name)
     for r in found:
         out += b'\xd1'
-        for value, kind in zip(r, kinds):
-            if kind is str:
-                text = None if value is None else str(value).encode('utf-16-le')
-                out += b'\xff\xff' if text is None else struct.pack('<H', len(text)) + text
+        for value, number in zip(r, numbers):
+            if value is None:
+                out += b'\x00' if number else b'\xff\xff'
             else:
-                out += b'\x00' if value is None else b'\x08' + struct.pack('<q' if kind is int else '<d', value)
+                data = struct.pack('<q', value) if number else str(value).encode('utf-16-le')
+                out += bytes([8]) if number else struct.pack('<H', len(data))
+                out += data
     return out, len(found)
 
 
@@ -250,6 +247,7 @@ class Session(socketserver.StreamRequestHandler):
 
 if __name__ == '__main__':
     os.makedirs(DATA, exist_ok=True)
+    sqlite3.connect(dbfile('master')).close()
     socketserver.ThreadingTCPServer.allow_reuse_address = True
     socketserver.ThreadingTCPServer.daemon_threads = True
     with socketserver.ThreadingTCPServer(('127.0.0.1', PORT), Session) as server:
