@@ -203,17 +203,19 @@ namespace WindowsFormsApplication8
                     Cursor.Current = Cursors.WaitCursor;
                     ConnectionInfo info = new ConnectionInfo();
                     info.ConnectFile();
-                    SqlConnection connection = new SqlConnection(ConnectionInfo.ConnectionString);
-                    string cmdText = "EXEC sp_attach_db @dbname = N'Tell', @filename1 = @mdf, @filename2 = @ldf";
-                    SqlCommand command = new SqlCommand(cmdText, connection);
-                    command.Parameters.AddWithValue("@mdf", Application.StartupPath + @"\SQL DataBase\Tell.mdf");
-                    command.Parameters.AddWithValue("@ldf", Application.StartupPath + @"\SQL DataBase\Tell.ldf");
-                    command.Connection = connection;
-                    command.Connection.Open();
-                    SqlDataReader reader = command.ExecuteReader();
-                    reader.Read();
-                    if (!reader.IsClosed)
-                        reader.Close();
+                    using (SqlConnection connection = new SqlConnection(ConnectionInfo.ConnectionString))
+                    {
+                        string cmdText = "EXEC sp_attach_db @dbname = N'Tell', @filename1 = @mdf, @filename2 = @ldf";
+                        SqlCommand command = new SqlCommand(cmdText, connection);
+                        command.Parameters.AddWithValue("@mdf", Application.StartupPath + @"\SQL DataBase\Tell.mdf");
+                        command.Parameters.AddWithValue("@ldf", Application.StartupPath + @"\SQL DataBase\Tell.ldf");
+                        command.Connection = connection;
+                        command.Connection.Open();
+                        SqlDataReader reader = command.ExecuteReader();
+                        reader.Read();
+                        if (!reader.IsClosed)
+                            reader.Close();
+                    }
                     Cursor.Current = Cursors.Default;
                     FarsiMessegeBox.Show("بانک اطلاعاتی با موفقیت نصب گردید.", "", FMessegeBoxButtons.OK, FMessegeBoxIcons.Information);
                 }
@@ -332,37 +334,41 @@ namespace WindowsFormsApplication8
         {
             try
             {
-                MailMessage mail = new MailMessage();
-                mail.From = new MailAddress(fromAddress + "@gmail.com", DisplayName, System.Text.Encoding.GetEncoding("windows-1256"));
-                if (toAddress.Trim().Length > 0)
+                using (MailMessage mail = new MailMessage())
                 {
-                    foreach (string to in toAddress.Split(','))
+                    mail.From = new MailAddress(fromAddress + "@gmail.com", DisplayName, System.Text.Encoding.GetEncoding("windows-1256"));
+                    if (toAddress.Trim().Length > 0)
                     {
-                        if (validatingEmail(to.Trim()))
+                        foreach (string to in toAddress.Split(','))
                         {
-                            mail.To.Add(new MailAddress(to));
+                            if (validatingEmail(to.Trim()))
+                            {
+                                mail.To.Add(new MailAddress(to));
+                            }
                         }
                     }
-                }
-                if (attach.Trim().Length > 0)
-                {
-                    foreach (string f in attach.Split(';'))
+                    if (attach.Trim().Length > 0)
                     {
-                        if (f.Trim().Length > 2)
+                        foreach (string f in attach.Split(';'))
                         {
-                            mail.Attachments.Add(new Attachment(f));
+                            if (f.Trim().Length > 2)
+                            {
+                                mail.Attachments.Add(new Attachment(f));
+                            }
                         }
                     }
+                    mail.Subject = subject;
+                    mail.Body = messageBody;
+                    using (SmtpClient client = new SmtpClient())
+                    {
+                        client.Credentials = new NetworkCredential(fromAddress, pass);
+                        client.Host = "smtp.gmail.com";
+                        client.Port = 587;
+                        client.EnableSsl = true;
+                        client.Send(mail);
+                    }
+                    return true;
                 }
-                mail.Subject = subject;
-                mail.Body = messageBody;
-                SmtpClient client = new SmtpClient();
-                client.Credentials = new NetworkCredential(fromAddress, pass);
-                client.Host = "smtp.gmail.com";
-                client.Port = 587;
-                client.EnableSsl = true;
-                client.Send(mail);
-                return true;
             }
             catch
             {
