@@ -24,7 +24,7 @@ namespace WindowsFormsApplication8
         static private string EmailDisplayname_;
 
         static bool ABackup = false;
-        Security s = new Security();
+        Security security = new Security();
         #endregion
 
         #region <<-----========== متغیر عمومی ==========----->>
@@ -64,15 +64,15 @@ namespace WindowsFormsApplication8
             if (File.Exists(Application.StartupPath + @"\Setting.ini"))
             {
                 string read = File.ReadAllText(Application.StartupPath + @"\Setting.ini");
-                string text = s.Decrypt_Text(read, Security.Password_);
-                string[] text3 = text.Split('\n');
-                Security.PasswordProgram_ = text3[0];
-                ModemPortName = text3[1];
-                Backup_A = Convert.ToBoolean(text3[2]);
-                ConnectionInfo.ConnectionStringAttachDb = Convert.ToBoolean(text3[3]);
-                EmailUserid = text3[4];
-                EmailPassword = text3[5];
-                EmailDisplayname_ = text3[6];
+                string text = security.Decrypt_Text(read, Security.Password_);
+                string[] lines = text.Split('\n');
+                Security.PasswordProgram_ = lines[0];
+                ModemPortName = lines[1];
+                Backup_A = Convert.ToBoolean(lines[2]);
+                ConnectionInfo.ConnectionStringAttachDb = Convert.ToBoolean(lines[3]);
+                EmailUserid = lines[4];
+                EmailPassword = lines[5];
+                EmailDisplayname_ = lines[6];
             }
 
         }
@@ -81,8 +81,8 @@ namespace WindowsFormsApplication8
         {
 
             string text = Security.PasswordProgram_ + '\n' + ModemPortName_ + '\n' + Backup_A + '\n' + ConnectionInfo.ConnectionStringAttachDb + '\n' + EmailUserid + '\n' + EmailPassword + '\n' + EmailDisplayname_;
-            string text3 = s.Encrypt_Text(text, Security.Password_);
-             File.WriteAllText(Application.StartupPath + @"\Setting.ini", text3);
+            string encrypted = security.Encrypt_Text(text, Security.Password_);
+             File.WriteAllText(Application.StartupPath + @"\Setting.ini", encrypted);
 
         }
 
@@ -93,9 +93,9 @@ namespace WindowsFormsApplication8
                 SqlConnection connection = new SqlConnection("Data Source=" + Database + ";Initial Catalog=master;user id=" + UserID + ";password=" + Password);
                 connection.Open();
                 SqlCommand command = new SqlCommand("select * from sys.databases where name= 'Tell'", connection);
-                object obj2 = command.ExecuteScalar();
+                object name = command.ExecuteScalar();
                 connection.Close();
-                if (obj2 == null)
+                if (name == null)
                 {
                     return false;
                 }
@@ -255,8 +255,8 @@ namespace WindowsFormsApplication8
         public static string DateIran(bool DayShow)
         {
             string result = "";
-            PersianCalendar perciannCaladar = new PersianCalendar();
-            result += perciannCaladar.GetYear(DateTime.Now) + "/" + perciannCaladar.GetMonth(DateTime.Now) + "/" +perciannCaladar.GetDayOfMonth(DateTime.Now);
+            PersianCalendar persianCalendar = new PersianCalendar();
+            result += persianCalendar.GetYear(DateTime.Now) + "/" + persianCalendar.GetMonth(DateTime.Now) + "/" +persianCalendar.GetDayOfMonth(DateTime.Now);
             if (DayShow)
             {
                 switch (DateTime.Now.DayOfWeek)
@@ -289,15 +289,15 @@ namespace WindowsFormsApplication8
 
         public static bool ChPortModem(string PortName)
         {
-             SerialPort serialPort1 = new SerialPort();
-            serialPort1.Close();
+             SerialPort serialPort = new SerialPort();
+            serialPort.Close();
             try
             {
-                serialPort1.PortName = PortName;
-                serialPort1.Open();
-                serialPort1.Write("AT\r");
+                serialPort.PortName = PortName;
+                serialPort.Open();
+                serialPort.Write("AT\r");
                 Thread.Sleep(200);
-                if (serialPort1.ReadExisting().ToUpper().Contains("OK"))
+                if (serialPort.ReadExisting().ToUpper().Contains("OK"))
                 {
                    return true;
                 }
@@ -312,7 +312,7 @@ namespace WindowsFormsApplication8
             }
             finally
             {
-                serialPort1.Close();
+                serialPort.Close();
             }
         }
         
