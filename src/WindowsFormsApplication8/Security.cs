@@ -38,8 +38,8 @@ namespace WindowsFormsApplication8
         {
             RJ.Key = MD5Hash(Key);
             RJ.Mode = CipherMode.ECB;
-            byte[] EncryptedBytes = System.Text.Encoding.ASCII.GetBytes(Text_TO_Encrypt);
-            return Convert.ToBase64String(RJ.CreateEncryptor().TransformFinalBlock(EncryptedBytes, 0, EncryptedBytes.Length));
+            byte[] PlainBytes = System.Text.Encoding.ASCII.GetBytes(Text_TO_Encrypt);
+            return Convert.ToBase64String(RJ.CreateEncryptor().TransformFinalBlock(PlainBytes, 0, PlainBytes.Length));
         }
         //متن آزاد شده
         public string Decrypt_Text(string Encrypted_Text, string Key)
