@@ -47,7 +47,7 @@ namespace WindowsFormsApplication8
 				// attached instead.
 				if (ConnectionStringAttachDb)
 				{
-					ConnectionString_ = "Data Source=.\\SQLEXPRESS;AttachDbFilename=" + System.Windows.Forms.Application.StartupPath + @"\SQL DataBase\Tell.mdf;Integrated Security=True;User Instance=True";
+					ConnectionString_ = "Data Source=.\\SQLEXPRESS;AttachDbFilename=" + Application.StartupPath + @"\SQL DataBase\Tell.mdf;Integrated Security=True;User Instance=True";
 				}
 				else
 				{
@@ -58,11 +58,11 @@ namespace WindowsFormsApplication8
 			}
 			catch
 			{
-				FMessegeBox.FarsiMessegeBox.Show("بانک اطلاعاتی وجو ندارد و یا تنظیمات اتصال به بانک اطلاعاتی اشتباه است", "خطا", FMessegeBoxButtons.OK, FMessegeBoxIcons.Error);
+				FarsiMessegeBox.Show("بانک اطلاعاتی وجو ندارد و یا تنظیمات اتصال به بانک اطلاعاتی اشتباه است", "خطا", FMessegeBoxButtons.OK, FMessegeBoxIcons.Error);
 				frmPassword f = new frmPassword();
 				f.ShowDialog();
 				// The restart happens after the settings dialog closes.
-				System.Windows.Forms.Application.Restart();
+				Application.Restart();
 			}
 			finally
 			{
